@@ -14,6 +14,8 @@ using Xunit;
 /// rest on. The engine's statics live on between tests, as they do between scenes.
 /// </summary>
 public class GameTests {
+	static GameTests () { Environment.SetEnvironmentVariable ("PLAYERPREFS_FILE", Path.GetTempFileName ()); }
+
 	static Example Open (string level, float seconds) {
 		Example example = new Example (new StringWriter ());
 		example.Do (TapManager.goToEndMenu ? "click Levels" : "click Play");
@@ -23,11 +25,11 @@ public class GameTests {
 	}
 
 	static TapManager Manager { get { return GameObject.Find ("TapManager").GetComponent<TapManager> (); } }
-	static string Shown (string name) { return GameObject.Find (name).GetComponent<Text> ().text; }
+	static string Shown (string name) { return Get<Text> (name).text; }
 	static T Get<T> (string path) { return GameObject.Find (path).GetComponent<T> (); }
 
 	/// <summary>
-	/// Puts the tap at the given time before the target with the icon and makes it pressable again.
+	/// Puts the tap at x with the icon, untapped, so that a press can take it.
 	/// </summary>
 	static TapCircle Place (Transform tap, float x, int icon) {
 		TapCircle circle = tap.GetComponent<TapCircle> ();
