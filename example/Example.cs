@@ -55,7 +55,7 @@ public class Example {
 				output.WriteLine ("wait takes seconds, such as wait 1.5");
 				break;
 			}
-			for (int i = 0; i < Math.Round (seconds / Time.deltaTime); i++) {
+			for (int frames = (int)Math.Round (seconds / Time.deltaTime); frames > 0; frames--) {
 				Engine.Frame ();
 			}
 			break;
