@@ -59,8 +59,9 @@ public class TapCircle : MonoBehaviour
 			float BInterval;
 			GameObject.Find("Main Camera").GetComponent<Beats>().GetCurrentBeatAndInterval (out BOffset, out BInterval);
 			time = time % BInterval; // in interval
-			// Adds the time left until the next beat boundary, so the icon is pushed further left.
-			time += BInterval - time - BOffset * BInterval;
+			// Tops the travel time up to whole beats and adds the time left until the next beat
+			// boundary, so the icon is pushed further left and reaches the target on a beat.
+			time = BInterval - time + BInterval - BOffset * BInterval;
 			float x_ = p.x;
 			while (true) {
 				p.x = x_ - speed * time;

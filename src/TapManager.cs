@@ -318,7 +318,7 @@ public class TapManager : MonoBehaviour
 					toScore = child;
 				}
 			}
-			if (toScore != null && toScore == Marker) {
+			if (toScore != null && toScore == Marker && mindiff < 1f && toScore.GetComponent<TapCircle> ().IconIdx == idx) {
 				Debug.Log ("marker");
 				mrk++;
 				if (mrk > 1) {
@@ -337,12 +337,12 @@ public class TapManager : MonoBehaviour
 						TapManager.ScoreText.text = "Wrong button";
 						score = -200;
 					}
-					else if (diff < 1f / 30f) {
+					else if (diff < 1f / 60f) {
 						TapManager.ScoreText.text = "Perfect";
 						Debug.Log ("missed");
 						score = 200;
 					}
-					else if (diff < 1f / 60f) {
+					else if (diff < 1f / 30f) {
 						TapManager.ScoreText.text = "Marvelous";
 						score = 100;
 					}

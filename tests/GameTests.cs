@@ -106,6 +106,9 @@ public class GameTests {
 	public void ModeZeroGradesTheIconAtTheTargetAndAddsTheBeatBonus () {
 		Example example = Open ("Level1", 1);
 		Transform marker = Manager.ActiveTaps [0];
+		Manager.ActiveTaps [1].GetComponent<TapCircle> ().Tapped = true;
+		example.Do ("press " + (Place (marker, TapManager.DestCoords, 1).IconIdx + 1));
+		example.Do ("press " + Place (marker, TapManager.DestCoords - 1.5f * TapCircle.speed, 1).IconIdx);
 		int total = 0;
 		for (int hit = 1; hit <= 2; hit++) {
 			example.Do ("press " + Place (marker, TapManager.DestCoords, hit).IconIdx);
@@ -118,6 +121,7 @@ public class GameTests {
 	}
 
 	[Theory]
+	[InlineData (0.025f, 0, "Marvelous", 100)]
 	[InlineData (0.05f, 0, "Great", 50)]
 	[InlineData (0.13f, 0, "Good", 0)]
 	[InlineData (0.2f, 0, "OK", -50)]
@@ -253,6 +257,8 @@ public class GameTests {
 		Assert.Equal ("Too late", Shown ("Score"));
 		Assert.Equal (4800, Manager.score);
 		Assert.True (missed.transform.localPosition.x < -865 && !missed.Tapped);
+		float beats = (Get<AudioSource> ("Main Camera").time + (TapManager.DestCoords - missed.transform.localPosition.x) / TapCircle.speed - 0.717f) * 140 / 60;
+		Assert.Equal (Math.Round (beats), beats, 0.01);
 	}
 
 	[Fact]
