@@ -257,8 +257,9 @@ public class GameTests {
 		Assert.Equal ("Too late", Shown ("Score"));
 		Assert.Equal (4800, Manager.score);
 		Assert.True (missed.transform.localPosition.x < -865 && !missed.Tapped);
-		float beats = (Get<AudioSource> ("Main Camera").time + (TapManager.DestCoords - missed.transform.localPosition.x) / TapCircle.speed - 0.717f) * 140 / 60;
-		Assert.Equal (Math.Round (beats), beats, 0.01);
+		Get<AudioSource> ("Main Camera").time += (TapManager.DestCoords - missed.transform.localPosition.x) / TapCircle.speed;
+		Get<Beats> ("Main Camera").GetCurrentBeatAndInterval (out float offset, out _);
+		Assert.Equal (Math.Round (offset), offset, 0.01);
 	}
 
 	[Fact]
