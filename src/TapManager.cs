@@ -95,8 +95,7 @@ public class TapManager : MonoBehaviour
 		life = 0.5f;
 		lastScore = 0;
 		GameMode = currentLevel;
-		TapManager.
-		goToEndMenu = true;
+		TapManager.goToEndMenu = true;
 		Humans = GameObject.FindGameObjectsWithTag ("Player");
 		BottomBackground = GameObject.Find("/Main Camera/Canvas/BottomBackground");
 		ScoreText = GameObject.Find ("/Main Camera/Canvas/Score").GetComponent<UnityEngine.UI.Text> ();
@@ -330,31 +329,30 @@ public class TapManager : MonoBehaviour
 				score = -100;
 			} else {
 				if (toScore != null) {
-					float diff = mindiff;
 					toScore.GetComponent<TapCircle> ().Tapped = true;
 					toScore.GetComponent<Animator> ().SetTrigger ("hide");
 					if (toScore.GetComponent<TapCircle> ().IconIdx != idx) {
 						TapManager.ScoreText.text = "Wrong button";
 						score = -200;
 					}
-					else if (diff < 1f / 60f) {
+					else if (mindiff < 1f / 60f) {
 						TapManager.ScoreText.text = "Perfect";
 						Debug.Log ("missed");
 						score = 200;
 					}
-					else if (diff < 1f / 30f) {
+					else if (mindiff < 1f / 30f) {
 						TapManager.ScoreText.text = "Marvelous";
 						score = 100;
 					}
-					else if (diff < 13 / 120f) {
+					else if (mindiff < 13 / 120f) {
 						TapManager.ScoreText.text = "Great";
 						score = 50;
 					}
-					else if (diff < 19 / 120f) {
+					else if (mindiff < 19 / 120f) {
 						TapManager.ScoreText.text = "Good";
 						score = 0;
 					}
-					else if (diff < 4 / 16f) {
+					else if (mindiff < 4 / 16f) {
 						TapManager.ScoreText.text = "OK";
 						score = -50;
 					}
