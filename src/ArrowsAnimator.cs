@@ -26,9 +26,9 @@ public class ArrowsAnimator : MonoBehaviour {
 		// one.
 		foreach (Transform child in gameObject.transform)	{
 
-			GameObject currentColor = child.gameObject;
-			ArrowImage.Add(currentColor.GetComponent<Image>());
-			currentColor.GetComponent<Image>().color = transparentColor; 
+			GameObject currentArrow = child.gameObject;
+			ArrowImage.Add(currentArrow.GetComponent<Image>());
+			currentArrow.GetComponent<Image>().color = transparentColor; 
 		}
 
 			InvokeRepeating ("SwitchToNextArrow", Speed, Speed);

@@ -62,9 +62,9 @@ public class TapCircle : MonoBehaviour
 			// Tops the travel time up to whole beats and adds the time left until the next beat
 			// boundary, so the icon is pushed further left and reaches the target on a beat.
 			time = BInterval - time + BInterval - BOffset * BInterval;
-			float x_ = p.x;
+			float startX = p.x;
 			while (true) {
-				p.x = x_ - speed * time;
+				p.x = startX - speed * time;
 				GameObject[] taps = GameObject.FindGameObjectsWithTag ("tap");
 				bool found = false;
 				foreach (GameObject child in taps)

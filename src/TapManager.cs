@@ -445,13 +445,13 @@ public class TapManager : MonoBehaviour
 			rt.offsetMax = new Vector2 (0, 0);
 			clone.transform.position = new Vector3 (0, 0, 0);
 			clone.transform.localScale = new Vector3 (1, 1, 1);
-			float diam_x = 0 ;
-			float diam_y = BottomBackground.GetComponent<RectTransform>().rect.size.y / 2;
+			float center_x = 0 ;
+			float center_y = BottomBackground.GetComponent<RectTransform>().rect.size.y / 2;
 			float width_x = 130;
 			float width_y = 130;
 			// The anchors size the button to 130x130, centered vertically in the bottom bar.
-			rt.anchorMin = new Vector2((diam_x-width_x/2.0f)/ BottomBackground.GetComponent<RectTransform>().rect.size.x, (diam_y-width_y/2.0f)/BottomBackground.GetComponent<RectTransform>().rect.size.y);
-			rt.anchorMax = new Vector2((diam_x+width_x/2.0f)/ BottomBackground.GetComponent<RectTransform>().rect.size.x, (diam_y+width_y/2.0f)/BottomBackground.GetComponent<RectTransform>().rect.size.y);
+			rt.anchorMin = new Vector2((center_x-width_x/2.0f)/ BottomBackground.GetComponent<RectTransform>().rect.size.x, (center_y-width_y/2.0f)/BottomBackground.GetComponent<RectTransform>().rect.size.y);
+			rt.anchorMax = new Vector2((center_x+width_x/2.0f)/ BottomBackground.GetComponent<RectTransform>().rect.size.x, (center_y+width_y/2.0f)/BottomBackground.GetComponent<RectTransform>().rect.size.y);
 			clone.SetParent (BottomBackground.transform, false);
 			Vector3 v = clone.transform.localPosition;
 			// The center of button i is at (i + 1) * gap + i * 130 + 65, shifted by -800 to be
