@@ -10,8 +10,8 @@ using Xunit;
 [assembly: CollectionBehavior (DisableTestParallelization = true)]
 
 /// <summary>
-/// The jobs of the game, driven through the example's scenes as a player would, then the rules they
-/// rest on. The engine's statics live on between tests, as they do between scenes.
+/// What the game does, driven through the example's scenes as a player would, then the rules it
+/// rests on. The engine's statics live on between tests, as they do between scenes.
 /// </summary>
 public class GameTests {
 	static GameTests () { Environment.SetEnvironmentVariable ("PLAYERPREFS_FILE", Path.GetTempFileName ()); }
